@@ -10,7 +10,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
 /// View model for the sensor input form: shows live motion, sound velocity and depth values, and
 /// maps the motion, control and navigation selections onto their parameters.
 /// </summary>
-public class SensorInputFormViewModel : FormBaseViewModel
+public partial class SensorInputFormViewModel : FormBaseViewModel
     {
         #region Fields
 
@@ -237,20 +237,6 @@ public class SensorInputFormViewModel : FormBaseViewModel
             {
                 Notify("VesselDepthText");
             }
-        }
-
-        #endregion
-
-        #region Wpf Commands
-
-        /// <summary>
-        /// Writes -1 straight to the server's ActivateProfile parameter, bypassing the form's Apply
-        /// step.
-        /// </summary>
-        internal void Button_Click(object sender, System.Windows.RoutedEventArgs e)
-        {
-            int errorCode = 0;
-            ParameterServer.SetParameterNC_r(ServerApplicationPrefix + "/OwnShip/EnvironmentData/ActivateProfile", -1, ref errorCode);
         }
 
         #endregion

@@ -2,14 +2,21 @@ using System.Windows.Controls;
 using Lornevia.SensorIoManagement;
 using Lornevia.ScreenManagement.WindowManager.FormBase;
 using Lornevia.CommonAndInterfaces.ManagedInterfaces;
+using Lornevia.CommonAndInterfaces.Utility;
 
 namespace Lornevia.SensorIoManagement.SensorMMI
 {
     public partial class SensorInputFormViewModel : FormBaseViewModel
     {
-        public SensorInputFormViewModel()
-        {
+        /// <summary>
+        /// The sensor I/O control, taken from the services.
+        /// </summary>
+        private ISensorIOControl sensorProxy;
 
+        protected override void AcquireServices(System.IServiceProvider serviceProvider, object[] parameters)
+        {
+            sensorProxy = ServiceLocator.LocateService<ISensorIOControl>(serviceProvider);
+            base.AcquireServices(serviceProvider, parameters);
         }
 
         public void Button_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -20,9 +27,15 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             if (b.Content.ToString() == "Test")
             {
                 bool success;
-                // Sends a test input named by the form title. The success result is not checked,
-                // and sensorProxy must already be set.
+                // Sends a test input named by the form title. The success result is not checked.
                 sensorProxy.SimulatedInput(Title, null, out success);
+            }
+            else
+            {
+                // Writes -1 straight to the server's ActivateProfile parameter, bypassing the form's Apply
+                // step.
+                int errorCode = 0;
+                ParameterServer.SetParameterNC_r(ServerApplicationPrefix + "/OwnShip/EnvironmentData/ActivateProfile", -1, ref errorCode);
             }
         }
     }

@@ -1,0 +1,89 @@
+// Stand-in for the host's parameter server (IParameterServerDN): a plain in-memory store that keeps values and
+// attributes by "<prefix>/<path>" and tells its subscribers of every change. It also hands out the host's services.
+namespace Lornevia.CommonAndInterfaces.Interop.Parameter2
+{
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// Tells that the value (attribute null) or an attribute of the parameter at path has changed.
+    /// </summary>
+    public delegate void ParameterServerChangedHandler(string path, string attribute);
+
+    /// <summary>
+    /// The parameter server as its clients see it.
+    /// </summary>
+    public interface IParameterServerDN
+    {
+        event ParameterServerChangedHandler ParameterChanged;
+
+        void SetParameterNC_r(string path, object value, ref int errorCode);
+
+        object GetParameter_r(string path, ref int errorCode);
+
+        IDictionary<string, object> GetAttributes(string path);
+    }
+
+    /// <summary>
+    /// In-memory parameter server.
+    /// </summary>
+    public class ParameterServer : IParameterServerDN, IServiceProvider
+    {
+        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        private readonly Dictionary<string, Dictionary<string, object>> attributes = new Dictionary<string, Dictionary<string, object>>();
+
+        public event ParameterServerChangedHandler ParameterChanged;
+
+        /// <summary>
+        /// The services that ServiceLocator finds through this server.
+        /// </summary>
+        public IServiceProvider Services { get; set; }
+
+        /// <summary>
+        /// Stores the value and tells every subscriber; errorCode is 0.
+        /// </summary>
+        public void SetParameterNC_r(string path, object value, ref int errorCode)
+        {
+            values[path] = value;
+            errorCode = 0;
+            if (ParameterChanged != null)
+            {
+                ParameterChanged(path, null);
+            }
+        }
+
+        /// <summary>
+        /// Returns the value; errorCode is 1 when the server holds none.
+        /// </summary>
+        public object GetParameter_r(string path, ref int errorCode)
+        {
+            object value;
+            errorCode = values.TryGetValue(path, out value) ? 0 : 1;
+            return value;
+        }
+
+        public void SetAttribute(string path, string name, object value)
+        {
+            if (!attributes.ContainsKey(path))
+            {
+                attributes[path] = new Dictionary<string, object>();
+            }
+            attributes[path][name] = value;
+            if (ParameterChanged != null)
+            {
+                ParameterChanged(path, name);
+            }
+        }
+
+        public IDictionary<string, object> GetAttributes(string path)
+        {
+            Dictionary<string, object> found;
+            return attributes.TryGetValue(path, out found) ? new Dictionary<string, object>(found) : new Dictionary<string, object>();
+        }
+
+        public object GetService(Type serviceType)
+        {
+            return Services == null ? null : Services.GetService(serviceType);
+        }
+    }
+}
