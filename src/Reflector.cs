@@ -12,7 +12,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
     /// to use ParameterProviderComponent as base since we use paramaters to let the user define
     /// what commport to monitor.
     /// </summary>
-    public class Reflector : ParameterProviderComponent
+    public class Reflector : ParameterProviderComponent, ICommDataReceiver
     {
         /// <summary>
         /// global port manager
@@ -47,6 +47,8 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         /// <returns>true on success</returns>
         protected override bool OnAcquireServices()
         {
+            this.InitializeParameters();
+
             // try to get port manager needed to acquire any ports
             this.portManager = LocateService<IHWPortManager>();
 
@@ -138,6 +140,26 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         /// <param name="args">parameter change event</param>
         private void Reflector_ParameterChanged(object sender, ParameterChangedEventArgs args)
         {
+        }
+
+        /// <summary>
+        /// data from the input port is sent out on the output port
+        /// </summary>
+        /// <param name="data">received data</param>
+        public void DataReceived(byte[] data)
+        {
+            object channel = null;
+            object handshake = null;
+            if (this.outputPort.Value != "None" && this.portManager != null)
+            {
+                this.portManager.GetHWPortProperties(this.outputPort.Value, ref channel, ref handshake);
+            }
+
+            var outCommProcess = channel as ICommProcess;
+            if (outCommProcess != null)
+            {
+                outCommProcess.Send(data);
+            }
         }
     }
 }
