@@ -634,16 +634,16 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             string portname = null;
             switch(page)
             {
-            case "PositionSetup":
+            case "Position":
                 portname = positionPort.GetValue();
                 break;
-            case "SpeedSetup":
+            case "Speed":
                 portname = speedPort.GetValue();
                 break;
-            case "DistanceSetup":
+            case "Distance":
                 portname = distancePort.GetValue();
                 break;
-            case "HeadingSetup":
+            case "Heading":
                 portname = headingPort.GetValue();
                 break;
             default:

@@ -8,8 +8,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
     public partial class SerialPortSetupForm : FormBase2 
     {
         /// <summary>
-        /// The view model is also set as the bottom line content, so its template supplies the
-        /// form's controls.
+        /// The view model is also set as the bottom line content; the form's controls bind to it.
         /// </summary>
         public SerialPortSetupForm()
         {
