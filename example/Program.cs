@@ -1,6 +1,7 @@
 // The example host: does the host's part for SensorMMI and no more. It fills the stand-in parameter server from
 // parameters.txt, puts the server, the port manager and the sensor I/O control into the services, sets a Reflector
-// going on them and opens the form named on the command line through Initialize and Show. Windows only (WPF).
+// going on them and opens the form named on the command line through Initialize and Show. The server answers its
+// subscribers on the form's thread, after the call that subscribed. Windows only (WPF).
 namespace Lornevia.SensorIoManagement.SensorMMI.Example
 {
     using System;
@@ -9,6 +10,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI.Example
     using System.IO;
     using System.Linq;
     using System.Windows;
+    using System.Windows.Threading;
     using Lornevia.CommonAndInterfaces.Interop.Parameter2;
     using Lornevia.CommonAndInterfaces.Interop.SensorManagement;
     using Lornevia.ScreenManagement.WindowManager.FormBase;
@@ -40,6 +42,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI.Example
             string name = args.Length > 0 ? args[0] : "PortManagementForm";
             Type type = typeof(Reflector).Assembly.GetType(typeof(Reflector).Namespace + "." + name, true);
             new Application();
+            server.Context = new DispatcherSynchronizationContext();
             IForm2 form = (IForm2)(type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : Activator.CreateInstance(type, parameters));
             form.Initialize(services, null, parameters);
             form.Show(true);

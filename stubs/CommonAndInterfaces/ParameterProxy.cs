@@ -106,17 +106,16 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         {
             if (!subscribed && Server != null)
             {
-                Server.ParameterChanged += Server_ParameterChanged;
                 subscribed = true;
+                Server.Subscribe(FullPath, Server_ParameterChanged);
             }
-            PollValue();
         }
 
         internal void Unsubscribe()
         {
             if (subscribed)
             {
-                Server.ParameterChanged -= Server_ParameterChanged;
+                Server.Unsubscribe(FullPath, Server_ParameterChanged);
                 subscribed = false;
             }
         }
@@ -140,7 +139,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 
         private void Server_ParameterChanged(string path, string attribute)
         {
-            if (path != FullPath)
+            if (!subscribed)
             {
                 return;
             }

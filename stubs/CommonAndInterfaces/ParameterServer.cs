@@ -1,9 +1,11 @@
 // Stand-in for the host's parameter server (IParameterServerDN): a plain in-memory store that keeps values and
-// attributes by "<prefix>/<path>" and tells its subscribers of every change. It also hands out the host's services.
+// attributes by "<prefix>/<path>" and tells its subscribers of every change, at once or, like a server in another
+// process, later on the host's thread. It also hands out the host's services.
 namespace Lornevia.CommonAndInterfaces.Interop.Parameter2
 {
     using System;
     using System.Collections.Generic;
+    using System.Threading;
 
     /// <summary>
     /// Tells that the value (attribute null) or an attribute of the parameter at path has changed.
@@ -15,7 +17,12 @@ namespace Lornevia.CommonAndInterfaces.Interop.Parameter2
     /// </summary>
     public interface IParameterServerDN
     {
-        event ParameterServerChangedHandler ParameterChanged;
+        /// <summary>
+        /// Tells the handler of the parameter's current value, then of every change.
+        /// </summary>
+        void Subscribe(string path, ParameterServerChangedHandler handler);
+
+        void Unsubscribe(string path, ParameterServerChangedHandler handler);
 
         void SetParameterNC_r(string path, object value, ref int errorCode);
 
@@ -31,8 +38,12 @@ namespace Lornevia.CommonAndInterfaces.Interop.Parameter2
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
         private readonly Dictionary<string, Dictionary<string, object>> attributes = new Dictionary<string, Dictionary<string, object>>();
+        private readonly Dictionary<string, List<ParameterServerChangedHandler>> subscribers = new Dictionary<string, List<ParameterServerChangedHandler>>();
 
-        public event ParameterServerChangedHandler ParameterChanged;
+        /// <summary>
+        /// Where the server's answers to subscribers arrive: posted to this context, or at once when it is null.
+        /// </summary>
+        public SynchronizationContext Context { get; set; }
 
         /// <summary>
         /// The services that ServiceLocator finds through this server.
@@ -46,10 +57,7 @@ namespace Lornevia.CommonAndInterfaces.Interop.Parameter2
         {
             values[path] = value;
             errorCode = 0;
-            if (ParameterChanged != null)
-            {
-                ParameterChanged(path, null);
-            }
+            TellAll(path, null);
         }
 
         /// <summary>
@@ -69,16 +77,55 @@ namespace Lornevia.CommonAndInterfaces.Interop.Parameter2
                 attributes[path] = new Dictionary<string, object>();
             }
             attributes[path][name] = value;
-            if (ParameterChanged != null)
-            {
-                ParameterChanged(path, name);
-            }
+            TellAll(path, name);
         }
 
         public IDictionary<string, object> GetAttributes(string path)
         {
             Dictionary<string, object> found;
             return attributes.TryGetValue(path, out found) ? new Dictionary<string, object>(found) : new Dictionary<string, object>();
+        }
+
+        public void Subscribe(string path, ParameterServerChangedHandler handler)
+        {
+            if (!subscribers.ContainsKey(path))
+            {
+                subscribers[path] = new List<ParameterServerChangedHandler>();
+            }
+            subscribers[path].Add(handler);
+            Tell(handler, path, null);
+        }
+
+        public void Unsubscribe(string path, ParameterServerChangedHandler handler)
+        {
+            if (subscribers.ContainsKey(path))
+            {
+                subscribers[path].Remove(handler);
+            }
+        }
+
+        private void TellAll(string path, string attribute)
+        {
+            List<ParameterServerChangedHandler> found;
+            if (subscribers.TryGetValue(path, out found))
+            {
+                foreach (ParameterServerChangedHandler handler in found.ToArray())
+                {
+                    Tell(handler, path, attribute);
+                }
+            }
+        }
+
+        private void Tell(ParameterServerChangedHandler handler, string path, string attribute)
+        {
+            if (Context == null)
+            {
+                handler(path, attribute);
+            }
+            else
+            {
+                Context.Post(state => handler(path, attribute), null);
+            }
         }
 
         public object GetService(Type serviceType)
