@@ -16,7 +16,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            IBottomLineOwner form = Window.GetWindow(this) as IBottomLineOwner;
+            HostForm form = Window.GetWindow(this) as HostForm;
             if (form == null)
             {
                 return;

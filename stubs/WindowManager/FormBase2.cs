@@ -28,21 +28,46 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
     }
 
     /// <summary>
-    /// What the bottom line's buttons act on.
+    /// What both forms share: the host's Show, and what the bottom line's buttons act on.
     /// </summary>
-    internal interface IBottomLineOwner
+    public abstract class HostForm : Window
     {
-        string HelpPage { get; }
+        private bool modal;
 
-        bool Accept();
+        internal abstract string HelpPage { get; }
 
-        void Finish(bool result);
+        /// <summary>
+        /// Modal: returns the dialog result once the form has closed.
+        /// </summary>
+        public bool? Show(bool modal)
+        {
+            this.modal = modal;
+            if (modal)
+            {
+                return ShowDialog();
+            }
+            Show();
+            return null;
+        }
+
+        internal abstract bool Accept();
+
+        internal void Finish(bool result)
+        {
+            if (modal)
+            {
+                DialogResult = result;
+            }
+            else
+            {
+                Close();
+            }
+        }
     }
 
-    public class FormBase2 : Window, IForm2, IBottomLineOwner
+    public class FormBase2 : HostForm, IForm2
     {
         private FormBaseViewModel viewModel;
-        private bool modal;
 
         public FormBase2()
         {
@@ -60,7 +85,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
             set { viewModel = value; DataContext = value; }
         }
 
-        string IBottomLineOwner.HelpPage
+        internal override string HelpPage
         {
             get { return viewModel.HelpId; }
         }
@@ -76,20 +101,6 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
         }
 
         /// <summary>
-        /// Modal: returns the dialog result once the form has closed.
-        /// </summary>
-        public bool? Show(bool modal)
-        {
-            this.modal = modal;
-            if (modal)
-            {
-                return ShowDialog();
-            }
-            Show();
-            return null;
-        }
-
-        /// <summary>
         /// Shows the form over its owner and returns once it has closed; the flag is not used here.
         /// </summary>
         public bool? Show(Window owner, bool flag)
@@ -98,7 +109,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
             return Show(true);
         }
 
-        bool IBottomLineOwner.Accept()
+        internal override bool Accept()
         {
             if (!viewModel.AcceptChanges())
             {
@@ -106,18 +117,6 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
             }
             viewModel.ApplyIsEnabled = false;
             return true;
-        }
-
-        void IBottomLineOwner.Finish(bool result)
-        {
-            if (modal)
-            {
-                DialogResult = result;
-            }
-            else
-            {
-                Close();
-            }
         }
 
         protected override void OnClosed(EventArgs e)
@@ -130,11 +129,10 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
         }
     }
 
-    public class FormBase : Window, IForm2, IBottomLineOwner, INotifyPropertyChanged
+    public class FormBase : HostForm, IForm2, INotifyPropertyChanged
     {
         protected string helpID;
         protected IParameterServerDN parameterServer;
-        private bool modal;
 
         public FormBase()
         {
@@ -150,7 +148,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        string IBottomLineOwner.HelpPage
+        internal override string HelpPage
         {
             get { return helpID; }
         }
@@ -160,32 +158,9 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
             AcquireServices(serviceProvider, parameters);
         }
 
-        public bool? Show(bool modal)
-        {
-            this.modal = modal;
-            if (modal)
-            {
-                return ShowDialog();
-            }
-            Show();
-            return null;
-        }
-
-        bool IBottomLineOwner.Accept()
+        internal override bool Accept()
         {
             return AcceptChanges();
-        }
-
-        void IBottomLineOwner.Finish(bool result)
-        {
-            if (modal)
-            {
-                DialogResult = result;
-            }
-            else
-            {
-                Close();
-            }
         }
 
         protected void Notify(string propName)
