@@ -48,14 +48,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter
     {
         public string Name { get; private set; }
 
-        public string Description { get; private set; }
-
         public string Value { get; set; }
 
         public StringParameter Initialize(string name, string description, string defaultValue)
         {
             Name = name;
-            Description = description;
             Value = defaultValue;
             return this;
         }

@@ -14,8 +14,6 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
     /// </summary>
     public class ParameterAttribute
     {
-        public string Name { get; set; }
-
         public object Value { get; set; }
     }
 
@@ -30,7 +28,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         {
             foreach (KeyValuePair<string, object> pair in values)
             {
-                attributes[pair.Key] = new ParameterAttribute { Name = pair.Key, Value = pair.Value };
+                attributes[pair.Key] = new ParameterAttribute { Value = pair.Value };
             }
         }
 
@@ -125,9 +123,13 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         /// </summary>
         public void PollValue()
         {
+            if (Server == null)
+            {
+                return;
+            }
             int errorCode = 0;
-            object received = Server == null ? null : Server.GetParameter_r(FullPath, ref errorCode);
-            if (Server != null && errorCode == 0)
+            object received = Server.GetParameter_r(FullPath, ref errorCode);
+            if (errorCode == 0)
             {
                 value = Convert(received);
                 valid = true;

@@ -13,7 +13,6 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 
         public class ParameterChangeEventArgs : EventArgs
         {
-            public ParameterProxy Parameter;
         }
 
         public event ParameterChangeEventHandler ParameterChanged;
@@ -99,7 +98,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         {
             if (ParameterChanged != null)
             {
-                ParameterChanged(this, new ParameterChangeEventArgs { Parameter = (ParameterProxy)sender });
+                ParameterChanged(this, new ParameterChangeEventArgs());
             }
         }
     }
