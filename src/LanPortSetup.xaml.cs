@@ -210,6 +210,8 @@ namespace Lornevia.SensorIoManagement.SensorMMI
 
         private void localIP_ValueChangeEvent(object sender, ParameterProxy.ValueChangeEventArgs args)
         {
+            if (args.changeType == ParameterProxy.ChangeType.EXTERNALCHANGE)
+                ApplyIsEnabled = true;
             Notify("CurrentLocalIP");
         }
 

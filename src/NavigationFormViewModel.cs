@@ -335,6 +335,8 @@ namespace Lornevia.SensorIoManagement.SensorMMI
 
         void manualSpeed_ValueChangeEvent(object sender, ParameterProxy.ValueChangeEventArgs args)
         {
+            if (args.changeType == ParameterProxy.ChangeType.Remote)
+                ApplyIsEnabled = true;
             Notify("ManualSpeed");
         }
 

@@ -74,7 +74,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             ParameterSet.Add(parity.Initialize(sensorString + ParityString));
             ParameterSet.Add(comPort.Initialize(sensorString + PortNoString));
 
-            // The COM port number has no handler, so changing it alone does not enable Apply.
+            comPort.ValueChangeEvent += new ParameterProxy.ValueChangeEventHandler(combo_ValueChangeEvent);
             baudrate.ValueChangeEvent += new ParameterProxy.ValueChangeEventHandler(combo_ValueChangeEvent);
             databit.ValueChangeEvent += new ParameterProxy.ValueChangeEventHandler(combo_ValueChangeEvent);
             parity.ValueChangeEvent += new ParameterProxy.ValueChangeEventHandler(combo_ValueChangeEvent);
