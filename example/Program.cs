@@ -1,7 +1,7 @@
 // The example host: does the host's part for SensorMMI and no more. It fills the stand-in parameter server from
-// parameters.txt, puts the server, the port manager and the sensor I/O control into the services, sets a Reflector
-// going on them and opens the form named on the command line through Initialize and Show. The server answers its
-// subscribers on the form's thread, after the call that subscribed. Windows only (WPF).
+// parameters.txt, joins the port manager to it, puts the server, the port manager and the sensor I/O control into the
+// services, sets a Reflector going on them and opens the form named on the command line through Initialize and Show.
+// The server answers its subscribers on the form's thread, after the call that subscribed. Windows only (WPF).
 namespace Lornevia.SensorIoManagement.SensorMMI.Example
 {
     using System;
@@ -28,7 +28,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI.Example
             Load(server, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "parameters.txt"));
             ServiceContainer services = new ServiceContainer();
             services.AddService(typeof(IParameterServerDN), server);
-            services.AddService(typeof(IHWPortManager), new HWPortManager());
+            HWPortManager portManager = new HWPortManager();
+            portManager.Join(server, "Local");
+            services.AddService(typeof(IHWPortManager), portManager);
             services.AddService(typeof(ISensorIOControl), new SensorIOControl());
             server.Services = services;
 

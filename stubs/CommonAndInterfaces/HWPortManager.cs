@@ -1,7 +1,8 @@
 // Stand-in for the host's hardware port manager (Interop.SensorManagement) and its port channels
 // (Interop.Communication, Interop.DebugComponent). One channel is kept per port name. The wire or device behind a
 // channel is not there: Receive feeds it data, which goes to its subscribers and to the monitor as "RX"; data sent
-// through it goes to the monitor as "TX".
+// through it goes to the monitor as "TX". Joined to the parameter server, it creates and deletes the ports that the
+// forms' commands name.
 namespace Lornevia.CommonAndInterfaces.Interop.Communication
 {
     /// <summary>
@@ -45,9 +46,11 @@ namespace Lornevia.CommonAndInterfaces.Interop.DebugComponent
 namespace Lornevia.CommonAndInterfaces.Interop.SensorManagement
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Lornevia.CommonAndInterfaces.Interop.Communication;
     using Lornevia.CommonAndInterfaces.Interop.DebugComponent;
     using Lornevia.CommonAndInterfaces.Interop.Parameter;
+    using Lornevia.CommonAndInterfaces.Interop.Parameter2;
 
     public interface IHWPortManager
     {
@@ -60,6 +63,84 @@ namespace Lornevia.CommonAndInterfaces.Interop.SensorManagement
     public class HWPortManager : IHWPortManager
     {
         private readonly Dictionary<string, CommChannel> channels = new Dictionary<string, CommChannel>();
+        private ParameterServer server;
+        private string root;
+
+        /// <summary>
+        /// Acts from now on the commands written under prefix + "/SensorIOControl/HWPortManager/": Execute_CreateSerialPort
+        /// (a COM port), Execute_CreateLanPort (the new port's name), Execute_DeleteSerialPort and Execute_DeleteLanPort
+        /// (the port's name).
+        /// </summary>
+        public void Join(ParameterServer parameterServer, string prefix)
+        {
+            server = parameterServer;
+            root = prefix + "/SensorIOControl/HWPortManager/";
+            foreach (string command in new[] { "CreateSerialPort", "CreateLanPort", "DeleteSerialPort", "DeleteLanPort" })
+            {
+                server.Subscribe(root + "Execute_" + command, Execute);
+            }
+        }
+
+        /// <summary>
+        /// A created serial port is the next free "Serial Port N" on the COM port; a created LAN port has the name it was
+        /// sent. A new port starts from the settings of the first port of its kind. The port list of its kind and
+        /// AvailablePorts gain or lose the name.
+        /// </summary>
+        private void Execute(string path, string attribute)
+        {
+            int errorCode = 0;
+            string argument = server.GetParameter_r(path, ref errorCode) as string;
+            if (attribute != null || string.IsNullOrEmpty(argument))
+            {
+                return;
+            }
+            bool serial = path.EndsWith("SerialPort");
+            string list = serial ? "AvailableSerialPorts" : "AvailableLanPorts";
+            string name = argument;
+            bool create = path.Contains("Execute_Create");
+            if (create)
+            {
+                List<string> ports = Ports(list);
+                int number = 1;
+                while (serial && ports.Contains("Serial Port " + number))
+                {
+                    number++;
+                }
+                name = serial ? "Serial Port " + number : argument;
+                if (ports.Count > 0)
+                {
+                    server.Copy(root + ports[0] + "/", root + name + "/");
+                }
+                if (serial)
+                {
+                    server.SetParameterNC_r(root + name + "/PortNo", argument, ref errorCode);
+                }
+            }
+            Change(list, name, create);
+            Change("AvailablePorts", name, create);
+        }
+
+        private List<string> Ports(string list)
+        {
+            int errorCode = 0;
+            string value = server.GetParameter_r(root + list, ref errorCode) as string;
+            return string.IsNullOrEmpty(value) ? new List<string>() : value.Split(',').ToList();
+        }
+
+        /// <summary>
+        /// Adds the port to the comma-separated list or takes it out; an empty list has no value.
+        /// </summary>
+        private void Change(string list, string port, bool add)
+        {
+            int errorCode = 0;
+            List<string> ports = Ports(list);
+            ports.Remove(port);
+            if (add)
+            {
+                ports.Add(port);
+            }
+            server.SetParameterNC_r(root + list, ports.Count > 0 ? string.Join(",", ports) : null, ref errorCode);
+        }
 
         public void GetHWPortProperties(string port, ref object channel, ref object handshake)
         {

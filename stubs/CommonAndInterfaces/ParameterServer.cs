@@ -5,6 +5,7 @@ namespace Lornevia.CommonAndInterfaces.Interop.Parameter2
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Threading;
 
     /// <summary>
@@ -78,6 +79,25 @@ namespace Lornevia.CommonAndInterfaces.Interop.Parameter2
             }
             attributes[path][name] = value;
             TellAll(path, name);
+        }
+
+        /// <summary>
+        /// Copies the values and attributes of every path that starts with from to the same path under to.
+        /// </summary>
+        public void Copy(string from, string to)
+        {
+            int errorCode = 0;
+            foreach (string path in values.Keys.Where(p => p.StartsWith(from)).ToList())
+            {
+                SetParameterNC_r(to + path.Substring(from.Length), values[path], ref errorCode);
+            }
+            foreach (string path in attributes.Keys.Where(p => p.StartsWith(from)).ToList())
+            {
+                foreach (KeyValuePair<string, object> pair in attributes[path].ToList())
+                {
+                    SetAttribute(to + path.Substring(from.Length), pair.Key, pair.Value);
+                }
+            }
         }
 
         public IDictionary<string, object> GetAttributes(string path)
