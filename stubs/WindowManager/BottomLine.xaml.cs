@@ -12,10 +12,12 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
         }
 
         /// <summary>
-        /// OK accepts and closes, Apply accepts, Cancel closes; Help names the form's help page.
+        /// OK accepts and closes, Apply accepts, Cancel closes; Help names the form's help page. The button takes the
+        /// focus first, so that a box's typed text reaches its view model.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
+            ((Button)sender).Focus();
             HostForm form = Window.GetWindow(this) as HostForm;
             if (form == null)
             {

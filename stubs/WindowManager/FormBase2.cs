@@ -52,6 +52,15 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
 
         internal abstract bool Accept();
 
+        /// <summary>
+        /// Once shown, the form keeps its size.
+        /// </summary>
+        protected override void OnContentRendered(EventArgs e)
+        {
+            base.OnContentRendered(e);
+            SizeToContent = SizeToContent.Manual;
+        }
+
         internal void Finish(bool result)
         {
             if (modal)
