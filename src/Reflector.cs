@@ -72,7 +72,10 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         /// <returns>true on succes</returns>
         protected override bool OnReleaseServices()
         {
-            // Parameters are cleaned up before the port manager reference is dropped.
+            // The input port is un-subscribed, and parameters are cleaned up before the port
+            // manager reference is dropped.
+            (this.inCommProcess as ICommDataSubscription)?.Unsubscribe(this);
+            this.inCommProcess = null;
             this.CleanupParameters();
             this.portManager = null;
             return true;
@@ -105,6 +108,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 if (this.inCommProcess != null)
                 {
                     // un-subscribe old port
+                    (this.inCommProcess as ICommDataSubscription)?.Unsubscribe(this);
                     this.inCommProcess = null;
                 }
 

@@ -63,6 +63,16 @@ namespace SensorMMI.Tests
             Assert.DoesNotContain(sent.Calls, c => c.Name == "TX");
         }
 
+        [Fact]
+        public void AnInputPortLeftIsNoLongerReflected()
+        {
+            reflector.SetParameter("InputPort", "Serial Port 1");
+            reflector.SetParameter("OutputPort", "Lan Port 1");
+            reflector.SetParameter("InputPort", "Serial Port 2");
+            Channel("Serial Port 1").Receive(new byte[] { 1 });
+            Assert.DoesNotContain(sent.Calls, c => c.Name == "TX");
+        }
+
         private class Monitor : IParameterProvider
         {
             public List<(string Name, object Value)> Calls { get; } = new List<(string Name, object Value)>();

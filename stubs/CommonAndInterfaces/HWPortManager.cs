@@ -27,6 +27,8 @@ namespace Lornevia.CommonAndInterfaces.Interop.Communication
     public interface ICommDataSubscription
     {
         void Subscribe(ICommDataReceiver receiver);
+
+        void Unsubscribe(ICommDataReceiver receiver);
     }
 }
 
@@ -169,6 +171,14 @@ namespace Lornevia.CommonAndInterfaces.Interop.SensorManagement
             lock (receivers)
             {
                 receivers.Add(receiver);
+            }
+        }
+
+        public void Unsubscribe(ICommDataReceiver receiver)
+        {
+            lock (receivers)
+            {
+                receivers.Remove(receiver);
             }
         }
 
