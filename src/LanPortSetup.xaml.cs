@@ -96,7 +96,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             else
             {
                 // With too few parameters, port and translatedName stay null and both flags stay
-                // false, so only the local IP selector and mode remain.
+                // false, so only the local IP selector remains.
                 MsgLog.LogMaintenanceMessage("LanPortSetup missing initialization parameters.");
             }
 
@@ -113,14 +113,15 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             }
 
             // Remote-only ports (remote without local) get the mode, reinitialize and second
-            // remote IP proxies. When neither side is remote the mode row is shown, but no mode
-            // proxy exists and CommunicationMode reads 0.
+            // remote IP proxies. The mode row is shown only for them, and the remote rows only
+            // when the port is remote, so no shown field is without its proxy.
             CommModeVisibility = Visibility.Hidden;
             if (remote)
             {
                 remotePort = new StringParameterProxy();
                 remoteIP = new StringParameterProxy();
                 CommModeVisibility = Visibility.Hidden;
+                RemoteVisibility = Visibility.Visible;
                 if (!local)
                 {
                     communicationMode = new IntParameterProxy();
@@ -131,7 +132,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             }
             else
             {
-                CommModeVisibility = Visibility.Visible;
+                RemoteVisibility = Visibility.Hidden;
             }
 
             // setting Title prefix 
@@ -265,7 +266,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             localIPAlternatives.Clear();
             foreach (string ip in ips)
             {
-                localIPAlternatives.Add(ip);
+                localIPAlternatives.Add(ip.Trim());
             }
         }
 

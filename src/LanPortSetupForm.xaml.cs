@@ -210,7 +210,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             localIPAlternatives.Clear();
             foreach (string ip in ips)
             {
-                localIPAlternatives.Add(ip);
+                localIPAlternatives.Add(ip.Trim());
             }
         }
 
