@@ -427,9 +427,10 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             set
             {
                 string v = value;
-                // Found the corresponding port.
-                if (portDictionary.Keys.Contains(value))
-                    v = portDictionary[value];
+                // Found the corresponding port, or transceiver with the "Hardware" source.
+                Dictionary<string, string> dictionary = DistanceSource.GetValue() == "Hardware" ? distancePortDictionary : portDictionary;
+                if (dictionary.Keys.Contains(value))
+                    v = dictionary[value];
 
                 // The ownship distance port and the distance sensor port are always written
                 // together. AcceptChanges may later drop the sensor port.
