@@ -225,6 +225,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                                         {
                                             if (!selectedOutputList.Contains(s[i]))
                                                 SelectedOutputList.Add(s[i]);
+                                            AvOutputList.Remove(s[i]);
                                         }
                                     }
                                 }
@@ -324,7 +325,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
 
             String s = null;
             // Outputs, the PortNo of each listed output and Protocol are written inside the loop,
-            // so an empty list leaves the port's Outputs and Protocol unchanged. With "A" and "B"
+            // so an empty list leaves Protocol unchanged and Outputs is set to "-". With "A" and "B"
             // selected, Outputs becomes "A,B".
             foreach (String ss in SelectedOutputList)
             {
@@ -346,6 +347,8 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                     currentPort.Protocol = protocol;
                 }
             }
+            if (s == null)
+                currentPort.Outputs = "-";
 
             return base.AcceptChanges();
         }

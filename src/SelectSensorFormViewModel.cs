@@ -297,7 +297,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 }
             }
             // Protocol is written even if the list ends up empty. Sensors is written inside the
-            // loop, so an empty list leaves the old string in place.
+            // loop, and an empty list sets it to "-".
             if (protocol != "None")
             {
                 currentPort.Protocol = protocol;
@@ -320,7 +320,8 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 }
                 currentPort.Sensors = s;
             }
-            
+            if (s == null)
+                currentPort.Sensors = "-";
 
             return base.AcceptChanges();
         }
