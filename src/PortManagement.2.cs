@@ -161,8 +161,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         }
 
         /// <summary>
-        /// Releases the outputs first, then the sync proxy if it never reported a change, then the
-        /// serial and LAN port proxies. The base class is released last.
+        /// Releases the outputs first, then the sync and PI NMEA proxies if they never reported a
+        /// change, then the serial and LAN port proxies and the sensors. The base class is released
+        /// last.
         /// </summary>
         protected override void ReleaseServices()
         {
@@ -182,6 +183,11 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 syncProxy.ReleaseServices();
                 syncProxy = null;
             }
+            if (piNmeaProxy != null)
+            {
+                piNmeaProxy.ReleaseServices();
+                piNmeaProxy = null;
+            }
 
             if (ListOfSerial != null)
             {
@@ -200,6 +206,15 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                     proxy.ReleaseServices();
                 }
                 listOfLan.Clear();
+            }
+
+            if (listOfSensors != null)
+            {
+                foreach (SensorProxy proxy in listOfSensors)
+                {
+                    proxy.ReleaseServices();
+                }
+                listOfSensors.Clear();
             }
             this.optionsManager = null;
             this.parent = null;
@@ -355,6 +370,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                             spp = new SerialPortProxy(ParameterServer, port, ServerApplicationPrefix);
                             spp.Parent = this;
                         }
+                        spp.ParameterChanged -= new SerialPortProxy.ParameterChangeEventHandler(SerialPortProxyChanged);
                         spp.ParameterChanged += new SerialPortProxy.ParameterChangeEventHandler(SerialPortProxyChanged);
                         newList.Add(spp);
                     }
@@ -810,7 +826,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 {
                     if (portName == spp.PortName)
                     {
-                        if (!spp.Outputs.Contains(output))
+                        if (!spp.Outputs.Split(new char[] { ',' }).Contains(output))
                         {
                             // The first output replaces the "-" placeholder instead of being
                             // appended to it.
@@ -859,7 +875,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                     {
                         if (portName == spp.PortName)
                         {
-                            if (!spp.Outputs.Contains(output))
+                            if (!spp.Outputs.Split(new char[] { ',' }).Contains(output))
                             {
                                 if (spp.Outputs == "-")
                                 {
