@@ -53,6 +53,10 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 // Asks the keyboard to close rather than killing it.
                 oskProcess.CloseMainWindow();
             }
+            if (oskProcess != null)
+            {
+                oskProcess.Dispose();
+            }
 
             base.OnClosed(e);
         }

@@ -85,6 +85,16 @@ public partial class SensorInputFormViewModel : FormBaseViewModel
             return isOK;
         }
 
+        /// <summary>
+        /// The live values stop refreshing when the form closes.
+        /// </summary>
+        protected override void ReleaseServices()
+        {
+            dataTimer.Stop();
+            dataTimer.Tick -= new EventHandler(dataTimer_Tick);
+            base.ReleaseServices();
+        }
+
         protected override void InitializeParameters()
         {
             string ownShip = "OwnShip/";
