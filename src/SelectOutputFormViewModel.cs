@@ -325,8 +325,8 @@ namespace Lornevia.SensorIoManagement.SensorMMI
 
             String s = null;
             // Outputs, the PortNo of each listed output and Protocol are written inside the loop,
-            // so an empty list leaves Protocol unchanged and Outputs is set to "-". With "A" and "B"
-            // selected, Outputs becomes "A,B".
+            // so an empty list leaves Protocol unchanged; Outputs is then set to "-" below. With
+            // "A" and "B" selected, Outputs becomes "A,B".
             foreach (String ss in SelectedOutputList)
             {
                 if (s != null)
