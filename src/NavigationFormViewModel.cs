@@ -77,9 +77,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         double distanceMaximum = 100000.0;
 
         ILanguageManager languageManager;
-        protected NavigationFormViewModel(ScreenOpacity screenOpacityStub)
+        protected NavigationFormViewModel(ScreenOpacity screenOpacity)
         {
-            ScreenOpacity = screenOpacityStub;
+            ScreenOpacity = screenOpacity;
             Initialize();
         }
 

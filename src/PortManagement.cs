@@ -64,7 +64,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         /// Makes sure the com port and IP address parameters are subscribed only once, whichever
         /// path reaches them first.
         /// </summary>
-        private bool subcribedOnResourceParameters = false;
+        private bool subscribedOnResourceParameters = false;
 
         #endregion
 
@@ -405,9 +405,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                     // An empty port list means the hardware port resources are not there yet. The
                     // com port and IP parameters are subscribed without a callback, and the code
                     // then waits for their values.
-                    if (!subcribedOnResourceParameters)
+                    if (!subscribedOnResourceParameters)
                     {
-                        subcribedOnResourceParameters = true;
+                        subscribedOnResourceParameters = true;
                         //Resources not found for com ports. Subscribe to them. This is related to HWEM startup order.
                         //Create the parameters with a relative path so that they will work with WES
                         //No callback, we wait for them to have values
@@ -471,27 +471,27 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 //Free the old proxy and remove the old port from the old list
                 foreach (string port in ports)
                 {
-                    LanPortProxy spp = null;
+                    LanPortProxy lpp = null;
                     if (listOfLan != null)
                     {
                         foreach (LanPortProxy tmp in listOfLan)
                         {
                             if (tmp.PortName == port)
                             {
-                                spp = tmp;
+                                lpp = tmp;
                                 break;
                             }
                         }
-                        if (spp != null)
+                        if (lpp != null)
                         {
-                            listOfLan.Remove(spp);
+                            listOfLan.Remove(lpp);
                         }
                     }
-                    if (spp == null)
+                    if (lpp == null)
                     {
-                        spp = new LanPortProxy(ParameterServer, port, ServerApplicationPrefix);
+                        lpp = new LanPortProxy(ParameterServer, port, ServerApplicationPrefix);
                     }
-                    newList.Add(spp);
+                    newList.Add(lpp);
                 }
                 //Free any proxies left in the old list
                 if (ListOfLan != null)
@@ -633,27 +633,27 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 }
 
                 //Set AddSerialbutton.IsEnabled
-                int aviliable = 0;
+                int freeComPorts = 0;
                 if (comPorts != null && comPorts.Length > 0)
                 {
                     foreach (string avail in comPorts)
                     {
-                        bool myFound = false;
+                        bool found = false;
                         foreach (SerialPortProxy port in listOfSerial)
                         {
                             if (port.Resource == avail)
                             {
-                                myFound = true;
+                                found = true;
                                 break;
                             }
                         }
-                        if (!myFound)
+                        if (!found)
                         {
-                            aviliable++;
+                            freeComPorts++;
                         }
                     }
                 }
-                AddSerialEnabled = (aviliable > 0);
+                AddSerialEnabled = (freeComPorts > 0);
             }
             catch (Exception e)
             {
@@ -761,7 +761,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                     {
                         OutputProxy p = new OutputProxy(output);
                         p.Subscribe(ParameterServer, "SensorIOControl/Outputs/" + output + "/PortNo", ServerApplicationPrefix, true);
-                        p.ParameterChanged +=new OutputProxy.ParameterChangeEventHandler(depthProxy_ParameterChanged);
+                        p.ParameterChanged +=new OutputProxy.ParameterChangeEventHandler(outputProxy_ParameterChanged);
                         p.UseWithLAN = true;
                         listOfOutputs.Add(p);
                     }
@@ -871,34 +871,34 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 // LAN ports are only touched for outputs that can be used with LAN.
                 if (includeLAN)
                 {
-                    foreach (LanPortProxy spp in ListOfLan)
+                    foreach (LanPortProxy lpp in ListOfLan)
                     {
-                        if (portName == spp.PortName)
+                        if (portName == lpp.PortName)
                         {
-                            if (!spp.Outputs.Split(new char[] { ',' }).Contains(output))
+                            if (!lpp.Outputs.Split(new char[] { ',' }).Contains(output))
                             {
-                                if (spp.Outputs == "-")
+                                if (lpp.Outputs == "-")
                                 {
-                                    spp.Outputs = output;
+                                    lpp.Outputs = output;
                                 }
                                 else
                                 {
-                                    spp.Outputs += "," + output;
+                                    lpp.Outputs += "," + output;
                                 }
                             }
                         }
                         else
                         {
-                            if (spp.Outputs.Contains(output))
+                            if (lpp.Outputs.Contains(output))
                             {
                                 //This output is not allocated to this port, remove it
-                                if (spp.Outputs == output)
+                                if (lpp.Outputs == output)
                                 {
-                                    spp.Outputs = "-";
+                                    lpp.Outputs = "-";
                                 }
                                 else
                                 {
-                                    string[] op = spp.Outputs.Split(new char[] { ',' });
+                                    string[] op = lpp.Outputs.Split(new char[] { ',' });
                                     string[] tmp = new string[op.Length];
                                     int num = 0;
                                     foreach (string str in op)
@@ -908,7 +908,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                                             tmp[num++] = str;
                                         }
                                     }
-                                    spp.Outputs = String.Join(",", tmp, 0, num);
+                                    lpp.Outputs = String.Join(",", tmp, 0, num);
                                 }
                             }
                         }
@@ -954,7 +954,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             {
                 p = new OutputProxy("Depth" + count.ToString());
                 p.Subscribe(ParameterServer, "SounderOutputManager/DepthOutput/" + output + "/Port", ServerApplicationPrefix, false);
-                p.ParameterChanged +=new OutputProxy.ParameterChangeEventHandler(depthProxy_ParameterChanged);
+                p.ParameterChanged +=new OutputProxy.ParameterChangeEventHandler(outputProxy_ParameterChanged);
                 p.AssemblyName = "Bin/SounderOutputMgr.dll";
                 p.AssemblyType = "Lornevia.DataOutputManagement.Output.SerialOutputForm3";
                 p.UseWithLAN = true;
@@ -963,7 +963,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             }
         }
 
-        private void depthProxy_ParameterChanged(object sender, EventArgs args)
+        private void outputProxy_ParameterChanged(object sender, EventArgs args)
         {
             OutputProxy p = (OutputProxy)sender;
             AddRemoveOutput(p.PortNo, p.Output, true);
@@ -976,9 +976,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         private void SerialPortProxyChanged(object sender, EventArgs args)
         {
             //Subscribe to parameters for available serial/com port.
-            if (!subcribedOnResourceParameters)
+            if (!subscribedOnResourceParameters)
             {
-                subcribedOnResourceParameters = true;
+                subscribedOnResourceParameters = true;
                 //Create the parameters with a relative path so that they will work with WES
                 //No callback, we wait for them to have values
                 ParameterSet.Add(availableComPorts.Initialize("SensorIOControl/HWPortManager/AvailableComPorts"));
@@ -1030,14 +1030,14 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 if (newPorts.Count > 0)
                 {
                     //Allow the user to select port and description
-                    AddSerialPortForm add2 = new AddSerialPortForm(newPorts);
-                    add2.Initialize(this.ServiceProvider, null, null);
-                    add2.Show(Window.GetWindow(parent), false);
+                    AddSerialPortForm addForm = new AddSerialPortForm(newPorts);
+                    addForm.Initialize(this.ServiceProvider, null, null);
+                    addForm.Show(Window.GetWindow(parent), false);
                     // The port is created on the server. ListOfSerial changes only when
                     // AvailableSerialPorts comes back with the new port.
-                    if (add2.DialogResult2)
+                    if (addForm.DialogResult2)
                     {
-                        CreatePort(add2.Port2Add);
+                        CreatePort(addForm.Port2Add);
                     }
                 }
             }
@@ -1071,9 +1071,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             if ((parent.serialPortList.SelectedValue as SerialPortProxy) != null)
             {
                 SerialPortProxy proxy = parent.serialPortList.SelectedValue as SerialPortProxy;
-                SerialPortSetupForm form1 = new SerialPortSetupForm();
-                form1.Initialize(this.ServiceProvider, null, new object[] { proxy.PortName, proxy.TranslatedName });
-                form1.Show(Window.GetWindow(parent), false);
+                SerialPortSetupForm setupForm = new SerialPortSetupForm();
+                setupForm.Initialize(this.ServiceProvider, null, new object[] { proxy.PortName, proxy.TranslatedName });
+                setupForm.Show(Window.GetWindow(parent), false);
             }
         }
 
@@ -1210,9 +1210,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             if ((parent.lanPortList.SelectedValue as LanPortProxy) != null)
             {
                 LanPortProxy proxy = parent.lanPortList.SelectedValue as LanPortProxy;
-                LanPortSetup form1 = new LanPortSetup();
-                form1.Initialize(this.ServiceProvider, null, new object[] { proxy.PortName, true, true, null, proxy.TranslatedName });
-                form1.Show(Window.GetWindow(parent), false);
+                LanPortSetup setupForm = new LanPortSetup();
+                setupForm.Initialize(this.ServiceProvider, null, new object[] { proxy.PortName, true, true, null, proxy.TranslatedName });
+                setupForm.Show(Window.GetWindow(parent), false);
             }
         }
 
@@ -1225,13 +1225,13 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 if ((str != null) && (str.Length > 0))
                 {
                     string availablePorts = "";
-                    foreach (LanPortProxy spp in ListOfLan)
+                    foreach (LanPortProxy lpp in ListOfLan)
                     {
                         if (availablePorts.Length > 0)
                         {
                             availablePorts += ',';
                         }
-                        availablePorts += spp.PortName;
+                        availablePorts += lpp.PortName;
                     }
 
                     PortMonitorForm monitor = new PortMonitorForm();

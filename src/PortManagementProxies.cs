@@ -548,7 +548,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 assemblyName.ValueChangeEvent += new ParameterProxy.ValueChangeEventHandler(assemblyName_ValueChangeEvent);
                 assemblyType.ValueChangeEvent += new ParameterProxy.ValueChangeEventHandler(assemblyType_ValueChangeEvent);
             }
-            paramSet.ParameterChanged += new ParameterProxySet.ParameterChangeEventHandler(SensorProxyChanged);
+            paramSet.ParameterChanged += new ParameterProxySet.ParameterChangeEventHandler(OutputProxyChanged);
             if (dataSource != null)
             {
                 paramSet.Subscribe(dataSource);
@@ -577,7 +577,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             if (paramSet != null)
             {
                 // Unregister from events
-                paramSet.ParameterChanged -= new ParameterProxySet.ParameterChangeEventHandler(SensorProxyChanged);
+                paramSet.ParameterChanged -= new ParameterProxySet.ParameterChangeEventHandler(OutputProxyChanged);
                 // unsubscribe from parameters in set
                 paramSet.Terminate();
                 paramSet = null;
@@ -622,7 +622,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         //--------------------------------------------
         //  Handle when an output proxy is changed
         //--------------------------------------------
-        private void SensorProxyChanged(object sender, ParameterProxySet.ParameterChangeEventArgs args)
+        private void OutputProxyChanged(object sender, ParameterProxySet.ParameterChangeEventArgs args)
         {
             // As for sensors, the change is forwarded only while the set is valid.
             if (paramSet.IsValid())

@@ -34,7 +34,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         /// <summary>
         /// possible port alternatives, original format
         /// </summary>
-        private List<string> portAlternatives2 = new List<string>();
+        private List<string> portNames = new List<string>();
 
         /// <summary>
         /// the port we are currently monitoring
@@ -119,7 +119,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 // Both lists are filled at the same index. The SelectedPort setter maps a
                 // translated name back to its internal name by position.
                 this.portAlternatives.Add(this.TranslatePort(p));
-                this.portAlternatives2.Add(p);
+                this.portNames.Add(p);
             }
         }
 
@@ -127,7 +127,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         /// initialize comm ports to the selected serial port and subscribe for tx/rx
         /// </summary>
         /// <param name="port">selected port to subscribe</param>
-        private void InializeDataSubscription(string port)
+        private void InitializeDataSubscription(string port)
         {
             // Until AcquireServices sets the provider, no port can be looked up.
             if (this.ServiceProvider == null)
@@ -549,7 +549,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             set
             {
                 // make sure we got a valid value
-                if (this.portAlternatives2.Contains(value))
+                if (this.portNames.Contains(value))
                 {
                     this.selectedPort = value;
                     this.translatedPortName = this.TranslatePort(this.selectedPort);
@@ -558,7 +558,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 {
                     // Index i in the translated list matches index i in the internal list. If two
                     // ports translate alike, the first one wins.
-                    this.selectedPort = this.portAlternatives2[this.portAlternatives.IndexOf(value)];
+                    this.selectedPort = this.portNames[this.portAlternatives.IndexOf(value)];
                     this.translatedPortName = value;
                 }
                 
@@ -577,7 +577,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 this.ListBoxTx.Clear();
 
                 // subscribe for data
-                this.InializeDataSubscription(this.selectedPort);
+                this.InitializeDataSubscription(this.selectedPort);
                 this.Notify("SelectedPort");
             }
         }

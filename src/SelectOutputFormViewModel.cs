@@ -44,11 +44,11 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                     }
                 }
             }
-            // SelectedOutputList must be set before RefreshAvSensorList, which checks it to keep
+            // SelectedOutputList must be set before RefreshAvOutputList, which checks it to keep
             // selected outputs out of the available list.
             SelectedOutputList = ocls;
             listOfOutputs = los;
-            RefreshAvSensorList();
+            RefreshAvOutputList();
 
             HelpId = "wes_select_outputs.html";
             ApplyButtonVisibility = System.Windows.Visibility.Hidden;
@@ -59,24 +59,24 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         /// it was removed in this session while still holding its old PortNo. On a LAN port only
         /// outputs with UseWithLAN are offered.
         /// </summary>
-        private void RefreshAvSensorList()
+        private void RefreshAvOutputList()
         {
             ObservableCollection<string> ocls = new ObservableCollection<string>();
-            foreach (OutputProxy sp in listOfOutputs)
+            foreach (OutputProxy op in listOfOutputs)
             {
                 // Dereferences currentPort, so a null port passed to the constructor throws here.
-                if (currentPort.IsLAN == false || sp.UseWithLAN == true)
+                if (currentPort.IsLAN == false || op.UseWithLAN == true)
                 {
-                    if (sp.PortNo == "None")
+                    if (op.PortNo == "None")
                     {
-                        if (!SelectedOutputList.Contains(sp.Output))
-                            ocls.Add(sp.Output);
+                        if (!SelectedOutputList.Contains(op.Output))
+                            ocls.Add(op.Output);
                     }
                     else
                     {
-                        foreach (string ss in removedSensors)
+                        foreach (string ss in removedOutputs)
                         {
-                            if (ss == sp.Output)
+                            if (ss == op.Output)
                             {
                                 ocls.Add(ss);
                                 break;
@@ -106,9 +106,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                         selectedOutputList.Add(outputToAdd);
 
                     // Re-adding an output that was removed in this session drops it from
-                    // removedSensors, so AcceptChanges does not reset its PortNo.
-                    if (removedSensors.Contains(outputToAdd))
-                        removedSensors.Remove(outputToAdd);
+                    // removedOutputs, so AcceptChanges does not reset its PortNo.
+                    if (removedOutputs.Contains(outputToAdd))
+                        removedOutputs.Remove(outputToAdd);
 
                     AvOutputList.Remove(outputToAdd);
                 }
@@ -119,18 +119,18 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         {
             if (outputToRemove != null)
             {
-                // The output is offered again at once, without RefreshAvSensorList, so the LAN
+                // The output is offered again at once, without RefreshAvOutputList, so the LAN
                 // filter is not applied to it.
                 AvOutputList.Add(outputToRemove);
-                if (!removedSensors.Contains(outputToRemove))
-                    removedSensors.Add(outputToRemove);
+                if (!removedOutputs.Contains(outputToRemove))
+                    removedOutputs.Add(outputToRemove);
 
                 selectedOutputList.Remove(outputToRemove);
                 // Once the list is empty the available list is rebuilt from scratch.
                 if (selectedOutputList.Count == 0)
                 {
                     protocol = "None";
-                    RefreshAvSensorList();
+                    RefreshAvOutputList();
                 }
             }
         }
@@ -311,13 +311,13 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         /// </summary>
         protected override bool AcceptChanges()
         {
-            foreach (string rs in removedSensors)
+            foreach (string rs in removedOutputs)
             {
-                foreach (OutputProxy sp in listOfOutputs)
+                foreach (OutputProxy op in listOfOutputs)
                 {
-                    if (sp.Output == rs)
+                    if (op.Output == rs)
                     {
-                        sp.PortNo = "None";
+                        op.PortNo = "None";
                         break;
                     }
                 }
@@ -333,11 +333,11 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                     s += ",";
 
                 s += ss;
-                foreach (OutputProxy sp in listOfOutputs)
+                foreach (OutputProxy op in listOfOutputs)
                 {
-                    if (sp.Output == ss)
+                    if (op.Output == ss)
                     {
-                        sp.PortNo = currentPort.PortName;
+                        op.PortNo = currentPort.PortName;
                         break;
                     }
                 }
@@ -363,6 +363,6 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         private string outputToAdd;
         private string outputToRemove;
         private string protocol;
-        private List<String> removedSensors = new List<string>();
+        private List<String> removedOutputs = new List<string>();
     }
 }

@@ -23,7 +23,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
 
             // The list and button events are routed straight to the view model rather than through
             // XAML handlers.
-            this.AvalailableSensorList.SelectionChanged += new SelectionChangedEventHandler(((SelectSensorFormViewModel)ViewModel).AvSensorList_SelectionChanged);
+            this.AvailableSensorList.SelectionChanged += new SelectionChangedEventHandler(((SelectSensorFormViewModel)ViewModel).AvSensorList_SelectionChanged);
             this.configureSensor.Click += new RoutedEventHandler(((SelectSensorFormViewModel)ViewModel).configure_Click);
             this.SelectedSensors.SelectionChanged += new SelectionChangedEventHandler(((SelectSensorFormViewModel)ViewModel).SelectedSensors_SelectionChanged);
             this.buttonAdd.Click += new RoutedEventHandler(((SelectSensorFormViewModel)ViewModel).addToPort_Click);
