@@ -310,7 +310,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 currentRemotePort = value;
                 if (remotePort != null)
                 {
-                    remotePort.SetValue(currentRemotePort.ToString());;
+                    remotePort.SetValue(currentRemotePort.ToString());
                 }
                 Notify("CurrentRemotePort");
             }

@@ -929,7 +929,7 @@ namespace Lornevia.SensorIoManagement.SensorMMI
         {
             // A single "Depth" entry with PortNo "None" is added once, whatever the value is.
             // SingleOrDefault requires there to be at most one such entry.
-            OutputProxy p = listOfOutputs.Where(p2 => p2.Output.Equals("Depth")).SingleOrDefault() as OutputProxy;
+            OutputProxy p = listOfOutputs.Where(p2 => p2.Output.Equals("Depth")).SingleOrDefault();
             if (p == null)
             {
                 p = new OutputProxy("Depth");

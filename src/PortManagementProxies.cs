@@ -201,10 +201,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             // while it is false raises nothing, and nothing here raises it again later.
             if (paramSet.IsValid())
             {
-                EventArgs nargs = new EventArgs();
                 if (ParameterChanged != null)
                 {
-                    ParameterChanged(this, nargs);
+                    ParameterChanged(this, new EventArgs());
                 }
             }
         }
@@ -370,10 +369,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             // As for serial ports, nothing is raised while the set is not valid.
             if (paramSet.IsValid())
             {
-                EventArgs nargs = new EventArgs();
                 if (ParameterChanged != null)
                 {
-                    ParameterChanged(this, nargs);
+                    ParameterChanged(this, new EventArgs());
                 }
             }
         }
@@ -493,10 +491,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             // The sensor's change is forwarded only while its whole set is valid.
             if (paramSet.IsValid())
             {
-                EventArgs nargs = new EventArgs();
                 if (ParameterChanged != null)
                 {
-                    ParameterChanged(this, nargs);
+                    ParameterChanged(this, new EventArgs());
                 }
             }
         }
@@ -627,10 +624,9 @@ namespace Lornevia.SensorIoManagement.SensorMMI
             // As for sensors, the change is forwarded only while the set is valid.
             if (paramSet.IsValid())
             {
-                EventArgs nargs = new EventArgs();
                 if (ParameterChanged != null)
                 {
-                    ParameterChanged(this, nargs);
+                    ParameterChanged(this, new EventArgs());
                 }
             }
         }

@@ -113,18 +113,16 @@ namespace Lornevia.SensorIoManagement.SensorMMI
                 }
 
                 // setup for new port
-                if ((string)(object)args.Value != "None" && this.portManager != null && this.inCommProcess == null)
+                if ((string)args.Value != "None" && this.portManager != null && this.inCommProcess == null)
                 {
                     object channel = null;
                     object handshake = null;
                     // args.Value must be a string; any other type throws InvalidCastException
                     // here.
-                    this.portManager.GetHWPortProperties((string)(object)args.Value, ref channel, ref handshake);
+                    this.portManager.GetHWPortProperties((string)args.Value, ref channel, ref handshake);
                     // A channel that is not an ICommProcess leaves inCommProcess null and nothing
                     // is subscribed.
                     this.inCommProcess = channel as ICommProcess;
-
-                    handshake = null;
 
                     // subscribe for incomming data on this port only
                     var subscribe = this.inCommProcess as ICommDataSubscription;

@@ -402,8 +402,7 @@ public partial class SensorInputFormViewModel : FormBaseViewModel
             {
                 if (vesselDepthIsManual.GetValue() == 1)
                 {
-                    double value = manualVesselDepth.GetValue();
-                    return value.ToString("F1");
+                    return manualVesselDepth.GetValue().ToString("F1");
                 }
                 else
                 {
